@@ -1,0 +1,37 @@
+using System;
+using System.Windows;
+using System.Threading;
+using System.Windows.Controls;
+
+namespace RunAs {
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application {
+
+        /// <summary>
+        /// Held in a static field for the process lifetime so the named mutex stays owned and is
+        /// not collected while the app runs.
+        /// </summary>
+        private static Mutex mutex;
+
+        protected override void OnStartup(StartupEventArgs e) {
+            // Mutex-Exe mit unseren Namen
+            Boolean createdNew;
+            // The name "Ruast" is machine-wide for this session; any second copy sees createdNew
+            // false.
+            mutex = new Mutex(true, "Ruast", out createdNew);
+            // Überprüfen, ob Exe bereits ausgeführt wird
+            if (!createdNew)
+            {
+                // Warnung und Anwendung schließen
+                MessageBox.Show("App is already running! Exiting the application!!!", "Ruast");
+                // Shutdown is queued, so base.OnStartup still runs below and the start window may
+                // briefly open.
+                Application.Current.Shutdown();
+            }
+               // Everything's okay and we can startup the application
+                base.OnStartup(e);
+        }
+    }
+}
