@@ -146,8 +146,10 @@ namespace Ruast
             var widthWithDPI = (workingRectangle.Width * 96) / dpi; //96 ordinary DPI
             var heightWithDPI = (workingRectangle.Height * 96) / dpi; //96 ordinary DPI
 
-            // Only the size is rescaled. Left and Top stay in device pixels, so on a scaled
-            // secondary screen the corner position mixes the two unit systems.
+            // The origin is rescaled the same way, so Left, Top, Right and Bottom are all in
+            // WPF units, also on a scaled secondary screen.
+            workingRectangle.X = (workingRectangle.X * 96) / dpi;
+            workingRectangle.Y = (workingRectangle.Y * 96) / dpi;
             workingRectangle.Width = widthWithDPI;
             workingRectangle.Height = heightWithDPI;
 
@@ -211,7 +213,7 @@ namespace Ruast
                     convert = new ColorConverter();
                     // Any bad color text, border value, orientation or notify flag lands in the
                     // catch below, and the settings read before the failure stay applied.
-                    color = (Color)convert.ConvertFromString(appStyle.appColor);
+                    color = (Color)ColorConverter.ConvertFromString(appStyle.appColor);
                     brush = new SolidColorBrush(color);
                     brush.Opacity = appStyle.appOpacity;
                     Background = brush;
@@ -639,9 +641,9 @@ namespace Ruast
                 
                 if (btn.icon.Contains(".png"))
                 {
-                    // A .png only creates a bitmap, which is never assigned, so the default icon
-                    // chosen above stays.
+                    // A .png is loaded as a bitmap and replaces the default icon chosen above.
                     System.Drawing.Bitmap newBitmap = new System.Drawing.Bitmap(btn.icon);
+                    brush1.ImageSource = imageSourceForImageControl(newBitmap);
                 }
                 if (btn.icon.Contains(".ico"))
                 {

@@ -16,6 +16,14 @@ namespace RunAs {
         private static Mutex mutex;
 
         protected override void OnStartup(StartupEventArgs e) {
+            // Without elevation, CheckIfAdmin asks for it, starts the elevated copy and shuts this
+            // one down. That happens before the mutex is taken, so the elevated copy is not turned
+            // away as already running.
+            if (!Ruast.CheckIfAdmin.IsRunningAsAdministrator())
+            {
+                new Ruast.CheckIfAdmin();
+                return;
+            }
             // Mutex-Exe mit unseren Namen
             Boolean createdNew;
             // The name "Ruast" is machine-wide for this session; any second copy sees createdNew
