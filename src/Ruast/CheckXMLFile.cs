@@ -101,9 +101,8 @@ namespace Ruast
                 }
                 catch
                 {
-                    // The default uses a comma as the decimal separator. Whether Double.Parse
-                    // accepts it depends on the current culture.
-                    XmlSettings.SetSettings(path, "Opacity", "0,92");
+                    // The default is written in the current culture, as Double.Parse reads it.
+                    XmlSettings.SetSettings(path, "Opacity", 0.92.ToString());
                 }
                 #endregion
 

@@ -46,7 +46,7 @@ namespace Ruast
                     writer.WriteElementString("WindowOrientation", "V");
                     writer.WriteElementString("NotifyIcon", "true");
                     writer.WriteElementString("WindowColor", "#1c1c1c");
-                    writer.WriteElementString("Opacity", "0,92");
+                    writer.WriteElementString("Opacity", 0.92.ToString());
                     writer.WriteElementString("Border", "0");
                     writer.WriteElementString("BorderColor", "#3f464e");
 

@@ -160,7 +160,7 @@ namespace Ruast
             {
                 style.appColor = Settings.SelectSingleNode("WindowColor").InnerText;
                 // Numbers are parsed with the current culture, so the file must use that culture's
-                // decimal separator; the restored default "0,92" assumes a comma.
+                // decimal separator, as the defaults and Save write it.
                 style.border = Double.Parse(Settings.SelectSingleNode("Border").InnerText, System.Globalization.CultureInfo.CurrentCulture);
                 style.borderColor = Settings.SelectSingleNode("BorderColor").InnerText;
                 style.windowOrientation = Settings.SelectSingleNode("WindowOrientation").InnerText;
@@ -478,9 +478,8 @@ namespace Ruast
                 XmlSettings.SetSettings(path, "WindowColor", "#1c1c1c");
                 XmlSettings.SetSettings(path, "BorderColor", "#3f464e");
                 XmlSettings.SetSettings(path, "Border", "0");
-                // Comma decimal separator, so this value parses back only under a culture that
-                // uses a comma.
-                XmlSettings.SetSettings(path, "Opacity", "0,92");
+                // Written in the current culture, as Save writes it.
+                XmlSettings.SetSettings(path, "Opacity", 0.92.ToString());
                 XmlSettings.SetSettings(path, "NotifyIcon", "true");
                 XmlSettings.SetSettings(path, "TaskbarIcon", "true");
                 XmlSettings.SetSettings(path, "WindowOrientation", "V");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -14,6 +15,7 @@ namespace Ruast.Tests
     public class SettingsFileTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "RuastTests_" + Guid.NewGuid().ToString("N"));
+        private readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
         public SettingsFileTests()
         {
@@ -22,6 +24,7 @@ namespace Ruast.Tests
 
         public void Dispose()
         {
+            CultureInfo.CurrentCulture = culture;
             Directory.Delete(folder, true);
         }
 
@@ -51,6 +54,7 @@ namespace Ruast.Tests
         [Fact]
         public void CheckStyle_WithoutFile_CreatesExplorerButtonAndAllNineStyleValues()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             string path = SettingsPathUnderAppData();
 
             CheckXMLFile.CheckStyle(path);
@@ -63,14 +67,16 @@ namespace Ruast.Tests
             Assert.Equal("BR", style.Element("WindowPosition").Value);
             Assert.Equal("True", style.Element("TaskbarIcon").Value);
             Assert.Equal("99", style.Element("ScreenNumber").Value);
+            Assert.Equal(0.92, Double.Parse(style.Element("Opacity").Value, CultureInfo.CurrentCulture));
         }
 
         [Fact]
         public void CheckStyle_ResetsInvalidValuesAndKeepsValidOnes()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             string path = WriteSettings(Button("1", "One"),
                 "<WindowColor>red</WindowColor><Border>abc</Border><BorderColor>#123456</BorderColor>" +
-                "<WindowOrientation>X</WindowOrientation><Opacity>1</Opacity><NotifyIcon>true</NotifyIcon>" +
+                "<WindowOrientation>X</WindowOrientation><Opacity>abc</Opacity><NotifyIcon>true</NotifyIcon>" +
                 "<TaskbarIcon>true</TaskbarIcon><WindowPosition>middle</WindowPosition><ScreenNumber>0</ScreenNumber>");
 
             CheckXMLFile.CheckStyle(path);
@@ -81,6 +87,7 @@ namespace Ruast.Tests
             Assert.Equal("0", style.Element("Border").Value);
             Assert.Equal("BR", style.Element("WindowPosition").Value);
             Assert.Equal("#123456", style.Element("BorderColor").Value);
+            Assert.Equal(0.92, Double.Parse(style.Element("Opacity").Value, CultureInfo.CurrentCulture));
         }
 
         [Fact]
