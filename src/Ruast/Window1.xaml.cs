@@ -224,7 +224,7 @@ namespace Ruast
                     BorderBrush = (Brush)convertBrush.ConvertFrom(appStyle.borderColor);
 
                     // check_nIcon stops a second tray icon from being created on a reload. Turning
-                    // the option off hides the icon and drops it, so turning it back on creates a
+                    // the option off hides and disposes the icon, so turning it back on creates a
                     // new one.
                     if (appStyle.notifyIcon && !check_nIcon) 
                     {
@@ -235,6 +235,7 @@ namespace Ruast
                     if (!appStyle.notifyIcon && nIcon != null)                
                     { 
                         nIcon.Visible = false;
+                        nIcon.Dispose();
                         nIcon = null;
                         check_nIcon = false;
                     }
@@ -332,8 +333,9 @@ namespace Ruast
             }
             catch (Exception)
             {
-                // A broken button list closes the window. The list built so far is still returned
-                // to the caller.
+                // A broken button list closes the window after saying so. The list built so far is
+                // still returned to the caller.
+                MessageBox.Show("Something is wrong in the buttons of the settings file!", "RUAST Message!");
                 Close();
             }
             return buttonList;
@@ -545,12 +547,17 @@ namespace Ruast
         }
         #endregion
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private static ImageSource imageSourceForImageControl(System.Drawing.Bitmap icon)
         {
            
-            // GetHbitmap creates a GDI bitmap that this call never frees, so each icon built here
-            // keeps one GDI handle.
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap( icon.GetHbitmap(),IntPtr.Zero,Int32Rect.Empty,BitmapSizeOptions.FromEmptyOptions());
+            // GetHbitmap creates a GDI bitmap. The BitmapSource holds its own copy, so the GDI
+            // bitmap is deleted and the Bitmap disposed once it is made.
+            IntPtr hBitmap = icon.GetHbitmap();
+            try { return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap( hBitmap,IntPtr.Zero,Int32Rect.Empty,BitmapSizeOptions.FromEmptyOptions()); }
+            finally { DeleteObject(hBitmap); icon.Dispose(); }
         }
 
         #region ContextButton
@@ -755,8 +762,9 @@ namespace Ruast
             if (e.Data.GetDataPresent(typeof(MakeButton)))
             {
                 // A move is made by inserting a copy with a new id next to the target and then
-                // deleting the original by its old id. The copy is written first, so a failed
-                // insert never loses the button.
+                // deleting the original by its old id. The original is deleted only when the copy
+                // is in the file (CheckForID is false once the id is taken), so a failed insert
+                // never loses the button.
                 newButton.id = MakeIDClass.MakeID();
                 newButton.name = personDraggedFrom.name;
                 newButton.action = personDraggedFrom.action;
@@ -764,7 +772,7 @@ namespace Ruast
                 newButton.icon = personDraggedFrom.icon;
                 ID_OfButtonBefore = btn.id;
                 AddNewButtonToPnl(newButton);
-                XmlSettings.RemoveButton(path, personDraggedFrom.id);
+                if (!XmlSettings.CheckForID(path, newButton.id)) { XmlSettings.RemoveButton(path, personDraggedFrom.id); }
             }
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {

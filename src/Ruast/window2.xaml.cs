@@ -345,8 +345,10 @@ namespace Ruast
         {
             AppStyle style = new AppStyle();
             // Reverses the load conversion: a transparency of 8 gives 1 - 8/100 = 0.92. An empty
-            // box makes the parse throw.
-            double opacity = 1 - Double.Parse(WindowOpacityTextBox.Text, System.Globalization.CultureInfo.CurrentCulture) / 100;
+            // box counts as 0 and a transparency above 100 as 100, so the opacity stays 0 to 1.
+            double transparency;
+            Double.TryParse(WindowOpacityTextBox.Text, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out transparency);
+            double opacity = 1 - Math.Min(transparency, 100) / 100;
 
             style.appColor = WindowColorTextBox.Text;
             style.borderColor = BorderColorTextBox.Text;
@@ -355,10 +357,10 @@ namespace Ruast
             style.appOpacity = opacity;
 
             // The screen text is mapped back to the stored number: "Primary" to 99, "Screen N" to
-            // N - 1.
+            // N - 1. No selection, when the stored screen is no longer there, is saved as 99.
             String screenNumber = ScreenComBox.SelectedItem as string;
 
-            if (screenNumber == "Primary")
+            if (screenNumber == "Primary" || screenNumber == null)
             {
                 style.screenNumber = 99;
             }

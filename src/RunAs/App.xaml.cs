@@ -34,9 +34,10 @@ namespace RunAs {
             {
                 // Warnung und Anwendung schließen
                 MessageBox.Show("App is already running! Exiting the application!!!", "Ruast");
-                // Shutdown is queued, so base.OnStartup still runs below and the start window may
-                // briefly open.
+                // Shutdown is queued, so this returns before base.OnStartup, as the elevation
+                // path above does.
                 Application.Current.Shutdown();
+                return;
             }
                // Everything's okay and we can startup the application
                 base.OnStartup(e);
