@@ -5,7 +5,7 @@ namespace Ruast
     // Makes a random ID for the button
     public static class MakeIDClass
     {
-        private static readonly Random giveNumb = new Random();
+        private static readonly Random random = new Random();
 
         /// <summary>
         /// Returns an ID from 1 to 98 (Next excludes the upper bound) that no button in the
@@ -14,7 +14,7 @@ namespace Ruast
         public static string MakeID()
         {
             string path = Environment.ExpandEnvironmentVariables(@"%APPDATA%\RunAsTaskbar\RunAsTaskbar_settings.xml");
-            string ID = giveNumb.Next(1, 99).ToString();
+            string ID = random.Next(1, 99).ToString();
 
             if (XmlSettings.CheckForID(path, ID))
             {

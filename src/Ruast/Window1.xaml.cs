@@ -45,7 +45,7 @@ namespace Ruast
             System.Windows.Forms.MenuItem nIcon_exitMenuItem = new System.Windows.Forms.MenuItem();
             System.Windows.Forms.MenuItem nIcon_reloadMenuItem = new System.Windows.Forms.MenuItem();
             System.Windows.Forms.MenuItem nIcon_settingsMenuItem = new System.Windows.Forms.MenuItem();
-            System.Windows.Forms.ContextMenu nIcon_msm = new System.Windows.Forms.ContextMenu();
+            System.Windows.Forms.ContextMenu nIcon_contextMenu = new System.Windows.Forms.ContextMenu();
 
             nIcon.Text = "Ruast";
 
@@ -65,7 +65,7 @@ namespace Ruast
             nIcon_reloadMenuItem.Click += new EventHandler(bReload_Click);
             nIcon_settingsMenuItem.Click += (s, r) => OpenTabs_Window2(1);
 
-            nIcon.ContextMenu = nIcon_msm;
+            nIcon.ContextMenu = nIcon_contextMenu;
             nIcon.ContextMenu.MenuItems.Add(nIcon_openMenuItem);
             nIcon.ContextMenu.MenuItems.Add("-");
             nIcon.ContextMenu.MenuItems.Add(nIcon_reloadMenuItem);
@@ -358,20 +358,20 @@ namespace Ruast
         //Context for MainWindow
         private void Right_Click(object sender, RoutedEventArgs e)
         {
-            ContextMenu huipizda = new ContextMenu();
+            ContextMenu windowMenu = new ContextMenu();
 
-            MenuItem men1 = new MenuItem();
-            men1.Header = "Settings";
-            men1.Click += (s, r) => OpenTabs_Window2(1); //1 == Settings Tab
-            MenuItem men2 = new MenuItem();
-            men2.Header = "Info";
-            men2.Click += (s, r) => OpenTabs_Window2(2);
+            MenuItem settingsItem = new MenuItem();
+            settingsItem.Header = "Settings";
+            settingsItem.Click += (s, r) => OpenTabs_Window2(1); //1 == Settings Tab
+            MenuItem infoItem = new MenuItem();
+            infoItem.Header = "Info";
+            infoItem.Click += (s, r) => OpenTabs_Window2(2);
 
-            huipizda.Items.Add(men1);
-            huipizda.Items.Add(men2);
+            windowMenu.Items.Add(settingsItem);
+            windowMenu.Items.Add(infoItem);
 
             // The menu is rebuilt on every right-click on the window, replacing the previous one.
-            this.ContextMenu = huipizda; 
+            this.ContextMenu = windowMenu; 
         }
         
         //Context Settings Run
@@ -563,51 +563,51 @@ namespace Ruast
         #region ContextButton
 
         /// <summary>
-        /// Runs on right-button up, despite the name. It builds the menu the button will show and
-        /// records this button's id, so Add and Paste insert relative to it.
+        /// Runs on right-button up. It builds the menu the button will show and records this
+        /// button's id, so Add and Paste insert relative to it.
         /// </summary>
-        private void button_MouseRightButtonDown(object sender, System.Windows.RoutedEventArgs e, object o)
+        private void button_MouseRightButtonUp(object sender, System.Windows.RoutedEventArgs e, object o)
         {
             Button thiz_btn = sender as Button;
-            ContextMenu mano_kontextas = new ContextMenu();
+            ContextMenu buttonMenu = new ContextMenu();
             MakeButton btn = o as MakeButton;
             myBtnToolTipToString = thiz_btn.ToolTip.ToString();
             ID_OfButtonBefore = btn.id;
 
-            MenuItem men1 = new MenuItem();
-            men1.Header = "Delete";
+            MenuItem deleteItem = new MenuItem();
+            deleteItem.Header = "Delete";
             // Both handlers run in the order they were added, so the settings entry is removed
             // before the panel is rebuilt from the file.
-            men1.Click += (s, r) => XmlSettings.RemoveButton(path, btn.id);
-            men1.Click += (s, r) => reloadApp();
+            deleteItem.Click += (s, r) => XmlSettings.RemoveButton(path, btn.id);
+            deleteItem.Click += (s, r) => reloadApp();
 
-            MenuItem men2 = new MenuItem();
-            men2.Header = "Add";
-            men2.Click += RunWindow2;
+            MenuItem addItem = new MenuItem();
+            addItem.Header = "Add";
+            addItem.Click += RunWindow2;
 
-            MenuItem men3 = new MenuItem();
-            men3.Header = "Modify";
-            men3.Click += (s, r) => RunWindow2ToModify(btn);
+            MenuItem modifyItem = new MenuItem();
+            modifyItem.Header = "Modify";
+            modifyItem.Click += (s, r) => RunWindow2ToModify(btn);
             
-            MenuItem men5 = new MenuItem();
-            men5.Header = "Paste";
+            MenuItem pasteItem = new MenuItem();
+            pasteItem.Header = "Paste";
             // Pasted items are inserted relative to the button whose menu was opened.
-            men5.Click += (s, r) => WrapPanel_PasteButton(sender, e, btn);
+            pasteItem.Click += (s, r) => WrapPanel_PasteButton(sender, e, btn);
 
-            MenuItem men6 = new MenuItem();
-            men6.Header = "Paste for Run";
-            men6.Click += PasteButton_ForRunOnly;
+            MenuItem pasteForRunItem = new MenuItem();
+            pasteForRunItem.Header = "Paste for Run";
+            pasteForRunItem.Click += PasteButton_ForRunOnly;
 
-            mano_kontextas.Items.Add(men2);
-            mano_kontextas.Items.Add(men3);
-            mano_kontextas.Items.Add(new System.Windows.Controls.Separator());
-            mano_kontextas.Items.Add(men5);
-            mano_kontextas.Items.Add(men6);
-            mano_kontextas.Items.Add(new System.Windows.Controls.Separator());
-            mano_kontextas.Items.Add(men1); 
+            buttonMenu.Items.Add(addItem);
+            buttonMenu.Items.Add(modifyItem);
+            buttonMenu.Items.Add(new System.Windows.Controls.Separator());
+            buttonMenu.Items.Add(pasteItem);
+            buttonMenu.Items.Add(pasteForRunItem);
+            buttonMenu.Items.Add(new System.Windows.Controls.Separator());
+            buttonMenu.Items.Add(deleteItem); 
 
 
-            thiz_btn.ContextMenu = mano_kontextas; //kontext bindinam su mygtuku
+            thiz_btn.ContextMenu = buttonMenu; //kontext bindinam su mygtuku
         }
 
 
@@ -758,7 +758,7 @@ namespace Ruast
             MakeButton btn = o as MakeButton;
             // GetData is called before the presence check. A file drop returns null here, which is
             // harmless only because it is read inside the following if.
-            var personDraggedFrom = (MakeButton)e.Data.GetData(typeof(MakeButton));
+            var draggedButton = (MakeButton)e.Data.GetData(typeof(MakeButton));
             if (e.Data.GetDataPresent(typeof(MakeButton)))
             {
                 // A move is made by inserting a copy with a new id next to the target and then
@@ -766,13 +766,13 @@ namespace Ruast
                 // is in the file (CheckForID is false once the id is taken), so a failed insert
                 // never loses the button.
                 newButton.id = MakeIDClass.MakeID();
-                newButton.name = personDraggedFrom.name;
-                newButton.action = personDraggedFrom.action;
-                newButton.parameter = personDraggedFrom.parameter;
-                newButton.icon = personDraggedFrom.icon;
+                newButton.name = draggedButton.name;
+                newButton.action = draggedButton.action;
+                newButton.parameter = draggedButton.parameter;
+                newButton.icon = draggedButton.icon;
                 ID_OfButtonBefore = btn.id;
                 AddNewButtonToPnl(newButton);
-                if (!XmlSettings.CheckForID(path, newButton.id)) { XmlSettings.RemoveButton(path, personDraggedFrom.id); }
+                if (!XmlSettings.CheckForID(path, newButton.id)) { XmlSettings.RemoveButton(path, draggedButton.id); }
             }
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
@@ -861,7 +861,7 @@ namespace Ruast
                     stack.Margin = new Thickness(0, 2, 0, 0);
                     stack.Children.Remove(brd);
 
-                    System.Windows.Controls.Image myImageHiper = new System.Windows.Controls.Image
+                    System.Windows.Controls.Image buttonImage = new System.Windows.Controls.Image
                     {
                         MaxHeight = 30,
                         MaxWidth = 30,
@@ -870,7 +870,7 @@ namespace Ruast
                         HorizontalAlignment = System.Windows.HorizontalAlignment.Left
                     };
 
-                    myBtn.Content = myImageHiper; 
+                    myBtn.Content = buttonImage; 
 
                     myBtn.Background = Brushes.Transparent;
                     myBtn.Foreground = Brushes.Transparent;
@@ -886,7 +886,7 @@ namespace Ruast
                     // fresh variable each pass, but under the C# 4 compiler every handler would
                     // see the last button.
                     myBtn.Click += (sender, e) => bClick(sender, e, currentButton.action, currentButton.parameter);
-                    myBtn.MouseRightButtonUp += (sender, e) => button_MouseRightButtonDown(sender, e, currentButton);
+                    myBtn.MouseRightButtonUp += (sender, e) => button_MouseRightButtonUp(sender, e, currentButton);
                     myBtn.Drop += (sender, e) => WrapPanel_Drop(sender, e, currentButton);
                     myBtn.PreviewMouseMove += (sender, e) => PreviewMouseMoveButton(sender, e, myBtn, currentButton);
                     myBtn.PreviewMouseDown += (sender, e) => MouseDownCheck(sender, e, myBtn);
@@ -924,11 +924,11 @@ namespace Ruast
                    
                     Grid thisGrid = new Grid();
 
-                    ColumnDefinition colimnName = new ColumnDefinition();
-                    ColumnDefinition colimnIcon = new ColumnDefinition();
+                    ColumnDefinition columnIcon = new ColumnDefinition();
+                    ColumnDefinition columnName = new ColumnDefinition();
 
-                    thisGrid.ColumnDefinitions.Add(colimnName);
-                    thisGrid.ColumnDefinitions.Add(colimnIcon);
+                    thisGrid.ColumnDefinitions.Add(columnIcon);
+                    thisGrid.ColumnDefinitions.Add(columnName);
 
                     RowDefinition row = new RowDefinition();
                     row.Height = new GridLength(32);
@@ -940,7 +940,7 @@ namespace Ruast
                     btnName.Foreground = new SolidColorBrush(System.Windows.Media.Colors.White);
                     btnName.VerticalAlignment = System.Windows.VerticalAlignment.Center;
 
-                    System.Windows.Controls.Image myImageHiper = new System.Windows.Controls.Image
+                    System.Windows.Controls.Image buttonImage = new System.Windows.Controls.Image
                     {
                         MaxHeight = 17.5,
                         MaxWidth = 17.5,
@@ -954,7 +954,7 @@ namespace Ruast
                     // columns are star-sized, so they split the width evenly.
                     Grid.SetRow(btnName, 0);
                     Grid.SetColumn(btnName, 1);
-                    thisGrid.Children.Add(myImageHiper);
+                    thisGrid.Children.Add(buttonImage);
                     thisGrid.Children.Add(btnName);
 
                     myBtn.Content = thisGrid;
@@ -972,7 +972,7 @@ namespace Ruast
                     { stack.Children.Add(brd);}
 
                     myBtn.Click += (sender, e) => bClick(sender, e, currentButton.action, currentButton.parameter);
-                    myBtn.MouseRightButtonUp += (sender, e) => button_MouseRightButtonDown(sender, e, currentButton);
+                    myBtn.MouseRightButtonUp += (sender, e) => button_MouseRightButtonUp(sender, e, currentButton);
                     myBtn.Drop += (sender, e) => WrapPanel_Drop(sender, e, currentButton);
                     myBtn.PreviewMouseMove += (sender, e) => PreviewMouseMoveButton(sender, e, myBtn, currentButton);
                     myBtn.PreviewMouseDown += (sender, e) => MouseDownCheck(sender, e, myBtn);

@@ -29,8 +29,8 @@ namespace Ruast
         /// Kept as fields so each dialog reopens in the folder last chosen for the program path or
         /// the icon path respectively.
         /// </summary>
-        Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-        Microsoft.Win32.OpenFileDialog dlg2 = new Microsoft.Win32.OpenFileDialog();
+        Microsoft.Win32.OpenFileDialog programDialog = new Microsoft.Win32.OpenFileDialog();
+        Microsoft.Win32.OpenFileDialog iconDialog = new Microsoft.Win32.OpenFileDialog();
         /// <summary>
         /// Null means the Button tab creates a new button on OK; ModifyButton sets it to the id of
         /// an existing button so OK edits that entry instead.
@@ -68,14 +68,14 @@ namespace Ruast
         #region Button-Aktionen
         private void Click1(object sender, EventArgs e) // Dialog für den Pfad des Programms einer Schaltfläche.
         {
-            bool? boolResult = dlg.ShowDialog();
+            bool? boolResult = programDialog.ShowDialog();
 
             if (boolResult == true)
             {
                 string[] splitFilePath;
-                splitFilePath = dlg.FileName.Split('\\');
+                splitFilePath = programDialog.FileName.Split('\\');
 
-                ProgrammPath.Text = dlg.FileName;
+                ProgrammPath.Text = programDialog.FileName;
                 // The last path segment becomes the proposed button name, e.g. C:\Tools\app.exe
                 // gives "app.exe"; the user can still edit it before OK.
                 FileName.Text = splitFilePath[splitFilePath.Length - 1];                
@@ -84,13 +84,13 @@ namespace Ruast
 
         private void Click2(object sender, EventArgs e) // Dialog für den Pfad des Icons einer Schaltfläche.
         {
-            bool? boolResult = dlg2.ShowDialog();
+            bool? boolResult = iconDialog.ShowDialog();
             
             if (boolResult == true)
             {
                 string selectedFileName;               
 
-                selectedFileName = dlg2.FileName;
+                selectedFileName = iconDialog.FileName;
 
                 IconPath.Text = selectedFileName;
             }
@@ -252,12 +252,12 @@ namespace Ruast
 
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            Handle(sender as CheckBox);
+            IsChecked(sender as CheckBox);
         }
 
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
-            Handle(sender as CheckBox);
+            IsChecked(sender as CheckBox);
         }
 
 
@@ -266,7 +266,7 @@ namespace Ruast
         /// Reads the current checked state; IsChecked is cast to bool, which assumes the box is not
         /// in the three-state null state.
         /// </summary>
-        private bool Handle(CheckBox check)
+        private bool IsChecked(CheckBox check)
         {
             bool isChecked = (bool)check.IsChecked;
 
@@ -370,7 +370,7 @@ namespace Ruast
                 style.screenNumber = Int32.Parse(scrNo[1], System.Globalization.CultureInfo.CurrentCulture) - 1;
             }
 
-            if (Handle(checkBox))
+            if (IsChecked(checkBox))
             {
                 style.notifyIcon = true;
             }
@@ -379,7 +379,7 @@ namespace Ruast
                 style.notifyIcon = false;
             }
 
-            if (Handle(checkBoxShow_in_Taskbar))
+            if (IsChecked(checkBoxShow_in_Taskbar))
             {
                 style.taskbarIcon = true;
             }
@@ -432,7 +432,7 @@ namespace Ruast
         private void Click_ok_SaveSettings(object sender, EventArgs e) // Speichert die Darstellungseinstellungen von Ruast.
         {
             // At least one of tray icon and taskbar icon must stay on; otherwise nothing is saved.
-            if (!Handle(checkBox) && !Handle(checkBoxShow_in_Taskbar))
+            if (!IsChecked(checkBox) && !IsChecked(checkBoxShow_in_Taskbar))
             {
                 MessageBox.Show("Notification Icon or Taskbar Icon must be checked! \n\nPlease change and save again!", "RUAST Message!");
                 
@@ -545,9 +545,9 @@ namespace Ruast
             string sUserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
             bool isElevated;
 
-            WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
             // IsInRole reports whether the current token is in the Administrators role.
-            isElevated = pricipal.IsInRole(WindowsBuiltInRole.Administrator) == true;
+            isElevated = principal.IsInRole(WindowsBuiltInRole.Administrator) == true;
             if (isElevated==true)
             {
                 AdminOrNotLabel.Text = "Ruast - " + sUserName + " (Administrator)";
