@@ -61,10 +61,7 @@ namespace Ruast {
             Assembly assembly = Assembly.GetExecutingAssembly();
             FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
             // Throws if ProductVersion is not a parsable version string.
-            Version AppVersion = new Version(fileVersionInfo.ProductVersion);
-            string RunAsTBversion = AppVersion.ToString();
-
-            return RunAsTBversion;
+            return new Version(fileVersionInfo.ProductVersion).ToString();
 
         }
     }

@@ -124,7 +124,7 @@ namespace Ruast
                     // exactly one is.
                     for (int i = 0; i < allScreens.Length; i++)
                     {
-                        if (allScreens[i].Primary == true) { screenNumber = i; }
+                        if (allScreens[i].Primary) { screenNumber = i; }
                     }
                 }
             }  
@@ -163,7 +163,7 @@ namespace Ruast
             Left = rect.Left;
             // Height is the window's logical size. Subtracting it from the rescaled bottom places
             // the window flush with the bottom of the working area.
-            Top = rect.Bottom - Height; ;
+            Top = rect.Bottom - Height;
         }
 
          private void Position_BottomRight(int screenNumber)
@@ -200,7 +200,6 @@ namespace Ruast
             {
                 List<AppStyle> appStyleList = GetProgrammStyle();
 
-                ColorConverter convert;
                 Color color;
                 SolidColorBrush brush;
 
@@ -210,7 +209,6 @@ namespace Ruast
             // empty list changes nothing.
             foreach (var appStyle in appStyleList)
                 {
-                    convert = new ColorConverter();
                     // Any bad color text, border value, orientation or notify flag lands in the
                     // catch below, and the settings read before the failure stay applied.
                     color = (Color)ColorConverter.ConvertFromString(appStyle.appColor);
@@ -447,7 +445,7 @@ namespace Ruast
             LoadStyle();
             // Waits about 10 ms while pumping the dispatcher, so the rebuilt buttons and style are
             // processed before the window is repositioned.
-            waitingFor(100000); 
+            waitingFor(10 * TimeSpan.TicksPerMillisecond); 
 
             // Reads the settings again and repeats the corner placement from Window_Loaded,
             // because LoadStyle may have changed Width and the settings may name a new corner or
@@ -483,18 +481,15 @@ namespace Ruast
             PopupText.IsOpen = true;
             // Holds the "Reloaded" popup open for about one second. The dispatcher keeps pumping
             // during the wait, so the window still redraws and responds.
-            waitingFor(10000000);
+            waitingFor(TimeSpan.TicksPerSecond);
             PopupText.IsOpen = false;
         }
 
         private void waitingFor(long ticks)
         {
-            long endTime;
             // The wait is measured against wall-clock time, so 10,000,000 ticks is one second and
             // 100,000 ticks is 10 ms. The loop returns once DateTime.Now passes the end time.
-            DateTime wexe = DateTime.Now;
-            wexe = wexe.AddTicks(ticks);
-            endTime = wexe.Ticks;
+            long endTime = DateTime.Now.AddTicks(ticks).Ticks;
 
             while (endTime > DateTime.Now.Ticks)
             {

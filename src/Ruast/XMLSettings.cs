@@ -89,7 +89,6 @@ namespace Ruast
             // attribute, so the caller must pass an existing ID.
             XElement el = XmlDoc.Descendants("Button")
                             .Where(x => x.Attribute("ID").Value == ID_OfButtonBefore )
-                            .Select(x => x)
                             .First();
 
             el.AddAfterSelf(

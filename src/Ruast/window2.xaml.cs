@@ -12,7 +12,6 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Diagnostics;
 using System.Security.Principal;
-using System.Windows;
 using System.Windows.Interop;
 
 namespace Ruast
@@ -72,8 +71,7 @@ namespace Ruast
 
             if (boolResult == true)
             {
-                string[] splitFilePath;
-                splitFilePath = programDialog.FileName.Split('\\');
+                string[] splitFilePath = programDialog.FileName.Split('\\');
 
                 ProgrammPath.Text = programDialog.FileName;
                 // The last path segment becomes the proposed button name, e.g. C:\Tools\app.exe
@@ -88,11 +86,7 @@ namespace Ruast
             
             if (boolResult == true)
             {
-                string selectedFileName;               
-
-                selectedFileName = iconDialog.FileName;
-
-                IconPath.Text = selectedFileName;
+                IconPath.Text = iconDialog.FileName;
             }
         }
         #endregion
@@ -268,9 +262,7 @@ namespace Ruast
         /// </summary>
         private bool IsChecked(CheckBox check)
         {
-            bool isChecked = (bool)check.IsChecked;
-
-            return isChecked;
+            return (bool)check.IsChecked;
         }
 
 
@@ -318,7 +310,7 @@ namespace Ruast
 
         private void ScreenComBox_Loaded(object sender, RoutedEventArgs e)
         {
-            int screenCount = (System.Windows.Forms.Screen.AllScreens.Length);
+            int screenCount = System.Windows.Forms.Screen.AllScreens.Length;
             // One extra slot because index 0 is "Primary"; with two monitors the list is Primary,
             // Screen 1, Screen 2.
             string[] screens = new string[screenCount + 1];
@@ -470,7 +462,7 @@ namespace Ruast
         private void Click_RestoreSettings(object sender, EventArgs e) // Stellt die ursprünglichen Voreinstellungen von Ruast wieder her.
         {
             // Defaults are written only after the user confirms with Yes.
-            if (MessageBox.Show(string.Format("Are you sure to restore the default settings of Ruast?"), 
+            if (MessageBox.Show("Are you sure to restore the default settings of Ruast?", 
                     "Restore default settings?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 Window1 owner = this.Owner as Window1;
@@ -547,8 +539,8 @@ namespace Ruast
 
             WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
             // IsInRole reports whether the current token is in the Administrators role.
-            isElevated = principal.IsInRole(WindowsBuiltInRole.Administrator) == true;
-            if (isElevated==true)
+            isElevated = principal.IsInRole(WindowsBuiltInRole.Administrator);
+            if (isElevated)
             {
                 AdminOrNotLabel.Text = "Ruast - " + sUserName + " (Administrator)";
             }
