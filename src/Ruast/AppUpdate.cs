@@ -14,21 +14,21 @@ namespace Ruast {
 
             try {
                 string lastVersion = getHTML(url + "/lastversion.txt");
-                Version r1 = new Version(lastVersion);
+                Version serverVersion = new Version(lastVersion);
 
                 //Zweite Versionsnummer
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
-                Version r2 = new Version(fileVersionInfo.ProductVersion);
+                Version localVersion = new Version(fileVersionInfo.ProductVersion);
 
                 // Version compares each part in turn, so 1.10 is newer than 1.9.
-                if (r1 == r2) {
-                    MessageBox.Show(String.Format("You have the latest version {0} of RunAs Taskbar!", r2));
+                if (serverVersion == localVersion) {
+                    MessageBox.Show(String.Format("You have the latest version {0} of RunAs Taskbar!", localVersion));
                 }
 
                 // A server version older than the local one shows no message at all.
-                if (r1 > r2) {
-                    if (MessageBox.Show(String.Format("You've got version {0} of RunAs Taskbar. Would you like to update to the latest version {1}?", r2, r1), "Update RunAs Taskbar?", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
+                if (serverVersion > localVersion) {
+                    if (MessageBox.Show(String.Format("You've got version {0} of RunAs Taskbar. Would you like to update to the latest version {1}?", localVersion, serverVersion), "Update RunAs Taskbar?", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
                         // Opens the server root in the default browser, not the version file.
                         Process.Start(url);
                     }

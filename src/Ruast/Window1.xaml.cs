@@ -25,7 +25,7 @@ namespace Ruast
         private bool m_inMouseMove;
         private System.Windows.Point thelastMouseDown;
         private string path = Environment.ExpandEnvironmentVariables(@"%APPDATA%\RunAsTaskbar\RunAsTaskbar_settings.xml");
-        private ImageBrush brush1 = new ImageBrush();
+        private ImageBrush iconBrush = new ImageBrush();
         private bool check_nIcon = false;
 
         public Window1()
@@ -563,10 +563,10 @@ namespace Ruast
         /// </summary>
         private void button_MouseRightButtonUp(object sender, System.Windows.RoutedEventArgs e, object o)
         {
-            Button thiz_btn = sender as Button;
+            Button clickedButton = sender as Button;
             ContextMenu buttonMenu = new ContextMenu();
             MakeButton btn = o as MakeButton;
-            myBtnToolTipToString = thiz_btn.ToolTip.ToString();
+            myBtnToolTipToString = clickedButton.ToolTip.ToString();
             ID_OfButtonBefore = btn.id;
 
             MenuItem deleteItem = new MenuItem();
@@ -602,7 +602,7 @@ namespace Ruast
             buttonMenu.Items.Add(deleteItem); 
 
 
-            thiz_btn.ContextMenu = buttonMenu; //kontext bindinam su mygtuku
+            clickedButton.ContextMenu = buttonMenu; //kontext bindinam su mygtuku
         }
 
 
@@ -620,19 +620,19 @@ namespace Ruast
             if (File.Exists(btn.action) && string.IsNullOrEmpty(btn.icon))
             {
               System.Drawing.Bitmap image1 = IconExtractor.GetIconOldSchool(btn.action).ToBitmap();
-              brush1.ImageSource = imageSourceForImageControl(image1);
+              iconBrush.ImageSource = imageSourceForImageControl(image1);
             }
             else if (Directory.Exists(btn.action))
             {
                System.Drawing.Icon icon1 = IconExtractor.Extract(Environment.ExpandEnvironmentVariables(@"%systemroot%\system32\shell32.dll"), 126);
                System.Drawing.Bitmap image2 = icon1.ToBitmap();
-               brush1.ImageSource = imageSourceForImageControl(image2);
+               iconBrush.ImageSource = imageSourceForImageControl(image2);
             }
             else
             {
                 System.Drawing.Icon icon1 = IconExtractor.Extract(Environment.ExpandEnvironmentVariables(@"%windir%\System32\shell32.dll"), 0);
                 System.Drawing.Bitmap image1 = icon1.ToBitmap();
-                brush1.ImageSource = imageSourceForImageControl(image1);
+                iconBrush.ImageSource = imageSourceForImageControl(image1);
              }
 
             // A custom icon overrides the default chosen above. Matching is by substring, so a
@@ -645,14 +645,14 @@ namespace Ruast
                 {
                     // A .png is loaded as a bitmap and replaces the default icon chosen above.
                     System.Drawing.Bitmap newBitmap = new System.Drawing.Bitmap(btn.icon);
-                    brush1.ImageSource = imageSourceForImageControl(newBitmap);
+                    iconBrush.ImageSource = imageSourceForImageControl(newBitmap);
                 }
                 if (btn.icon.Contains(".ico"))
                 {
                     
                     System.Drawing.Icon icon1 = new System.Drawing.Icon(btn.icon, 0, 0);
                     System.Drawing.Bitmap image2 = icon1.ToBitmap();
-                    brush1.ImageSource = imageSourceForImageControl(image2);
+                    iconBrush.ImageSource = imageSourceForImageControl(image2);
                 }
                 if (btn.icon.Contains(".exe") || btn.icon.Contains(".dll"))
                 {              
@@ -660,7 +660,7 @@ namespace Ruast
                     {
                         System.Drawing.Icon icon1 = IconExtractor.Extract(btn.icon, 0);
                         System.Drawing.Bitmap image2 = icon1.ToBitmap();
-                        brush1.ImageSource = imageSourceForImageControl(image2);
+                        iconBrush.ImageSource = imageSourceForImageControl(image2);
                     }
                     else
                     {
@@ -668,7 +668,7 @@ namespace Ruast
                         // method, which stops adding buttons.
                         System.Drawing.Icon icon1 = IconExtractor.Extract(iconArray[0], int.Parse(iconArray[1]));
                         System.Drawing.Bitmap image2 = icon1.ToBitmap();
-                        brush1.ImageSource = imageSourceForImageControl(image2);
+                        iconBrush.ImageSource = imageSourceForImageControl(image2);
                     }
                 }
             }
@@ -714,9 +714,9 @@ namespace Ruast
                     btn.id = MakeIDClass.MakeID();
                     btn.name = name_of_button;
                     btn.action = fileName_writable;
-                    MakeButton thiznew = o as MakeButton;
+                    MakeButton targetButton = o as MakeButton;
                     // Every pasted item is placed relative to the same target button.
-                    ID_OfButtonBefore = thiznew.id;
+                    ID_OfButtonBefore = targetButton.id;
                     AddNewButtonToPnl(btn);
                 }
             }
@@ -860,7 +860,7 @@ namespace Ruast
                     {
                         MaxHeight = 30,
                         MaxWidth = 30,
-                        Source = brush1.ImageSource,
+                        Source = iconBrush.ImageSource,
                         VerticalAlignment = System.Windows.VerticalAlignment.Center,
                         HorizontalAlignment = System.Windows.HorizontalAlignment.Left
                     };
@@ -940,7 +940,7 @@ namespace Ruast
                         MaxHeight = 17.5,
                         MaxWidth = 17.5,
                         Margin = new Thickness(0, 0, 4, 0),
-                        Source = brush1.ImageSource,
+                        Source = iconBrush.ImageSource,
                         VerticalAlignment = System.Windows.VerticalAlignment.Center,
                         HorizontalAlignment = System.Windows.HorizontalAlignment.Left
                     };
