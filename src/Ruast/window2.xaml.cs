@@ -537,9 +537,8 @@ namespace Ruast
             string sUserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
             bool isElevated;
 
-            WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-            // IsInRole reports whether the current token is in the Administrators role.
-            isElevated = principal.IsInRole(WindowsBuiltInRole.Administrator);
+            // The same Administrators-role check that App runs at start.
+            isElevated = CheckIfAdmin.IsRunningAsAdministrator();
             if (isElevated)
             {
                 AdminOrNotLabel.Text = "Ruast - " + sUserName + " (Administrator)";
